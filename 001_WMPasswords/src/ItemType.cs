@@ -1,0 +1,4 @@
+namespace WM_Passwords
+{
+    public enum ItemType { Folder, Password, NotSet } 
+}
