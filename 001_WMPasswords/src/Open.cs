@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.Drawing;
-using LanlaTor;
+using VersionInfo = LanlaTor.VersionInfo;
 using LanlaTor.Utilities;
 using System.Threading;
 
