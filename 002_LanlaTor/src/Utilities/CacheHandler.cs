@@ -75,6 +75,7 @@ namespace LanlaTor.Utilities
       };
       Download(url, cacheItem.CachePath);
       cacheItem.Downloaded = DateTime.Now;
+      cacheItem.ValidUntil = validUntil;
       Add(cacheItem);
       return CFC.ReadAllText(cacheItem.CachePath);
     }
@@ -88,7 +89,7 @@ namespace LanlaTor.Utilities
       Encoding enc = Encoding.UTF7;
       if (response.CharacterSet.Contains("8859"))
       {
-        enc = Encoding.UTF7;
+        enc = Encoding.GetEncoding(response.CharacterSet);
       }
       else if (response.CharacterSet.ToLower() == "utf-8")
       {
