@@ -10,7 +10,8 @@ using Xunit;
 
 /// <summary>
 /// LatestVersion and CacheHandler against the test's own HttpListener on 127.0.0.1: /text answers
-/// "C++ a+b" and the number of the request, with no charset; other paths serve the text set in files.
+/// "C++ a+b" and the number of the request, with no charset or the one in ?charset=; other paths
+/// serve the text set in files.
 /// </summary>
 public class LanlaTorHttpTests : IDisposable
 {
@@ -40,6 +41,10 @@ public class LanlaTorHttpTests : IDisposable
                 string path = context.Request.Url.AbsolutePath.TrimStart('/');
                 string text = path == "text" ? "C++ a+b " + Interlocked.Increment(ref requests) : files[path];
                 byte[] body = Encoding.UTF8.GetBytes(text);
+                if (context.Request.QueryString["charset"] != null)
+                {
+                    context.Response.ContentType = "text/plain; charset=" + context.Request.QueryString["charset"];
+                }
                 context.Response.OutputStream.Write(body, 0, body.Length);
                 context.Response.Close();
             }
@@ -96,6 +101,7 @@ public class LanlaTorHttpTests : IDisposable
 
         cache.Clean();
         Assert.Null(cache.Exists(text));
+        Assert.Equal("C++ a+b 4", cache.Get(text + "?charset=windows-1252"));
     }
 
     [Fact]

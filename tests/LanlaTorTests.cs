@@ -69,5 +69,6 @@ public class LanlaTorTests
         Assert.Equal("WM_Passwords.Tests", Utils.AssemblyProduct);
         Assert.Equal(typeof(LanlaTorTests).Assembly.GetName().Version.ToString(), Utils.AssemblyVersion);
         Assert.Equal("WM_Passwords.Tests", Utils.AssemblyTitle);
+        Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Utils.HomeDirecory, "LanlaTor.dll")));
     }
 }

@@ -86,7 +86,7 @@ namespace LanlaTor.Utilities
 			request.Credentials = System.Net.CredentialCache.DefaultCredentials;
 			HttpWebResponse response = (HttpWebResponse)request.GetResponse();
 
-      Encoding enc = Encoding.UTF7;
+      Encoding enc = Encoding.UTF8;
       if (response.CharacterSet.Contains("8859"))
       {
         enc = Encoding.GetEncoding(response.CharacterSet);

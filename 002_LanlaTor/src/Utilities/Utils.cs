@@ -18,12 +18,12 @@ namespace LanlaTor.Utilities
 		/// </summary>
 		public static string HomeDirecory
 		{
-			// CodeBase is a URI string, so the directory is cut from that URI form. It is taken
-			// from this library's own assembly, not from the caller's as in the Assembly*
-			// properties below.
+			// CodeBase is a URI string, so it is turned into a local path before the directory is
+			// cut from it. It is taken from this library's own assembly, not from the caller's as in
+			// the Assembly* properties below.
 			get
 			{
-				return Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
+				return Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
 			}
 		}
 

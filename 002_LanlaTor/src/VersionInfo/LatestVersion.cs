@@ -85,12 +85,12 @@ namespace LanlaTor.VersionInfo
 
 		public static LatestVersion Deserialize(string filePath)
 		{
+			bool remove = false;
 			try
 			{
-				bool remove = false;
-				// Any path containing "http" is fetched into a temp file, which is deleted after
+				// Any path starting with "http" is fetched into a temp file, which is deleted after
 				// reading. A failed download returns "", which File.Exists rejects, giving null.
-				if (filePath.Contains("http"))
+				if (filePath.StartsWith("http"))
 				{
 					filePath = Download(filePath);
 					remove = true;
@@ -123,7 +123,11 @@ namespace LanlaTor.VersionInfo
 			catch
 			{
 				// Any failure, whether network, file or malformed XML, returns null, which callers
-				// treat as "no version info".
+				// treat as "no version info". A downloaded file that did not read is deleted too.
+				if (remove)
+				{
+					File.Delete(filePath);
+				}
 				return null;
 			}
 		}
