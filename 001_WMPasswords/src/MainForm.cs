@@ -704,6 +704,7 @@ namespace WM_Passwords
 
 			SettingsForm settingsForm = new SettingsForm();
 			settingsForm.ShowDialog();
+			settingsForm.Dispose();
 
 			this.panel.BackColor = Global.Settings.FormBackColor;
 

@@ -163,6 +163,7 @@ namespace WM_Passwords
             string oldPasswordFile = Global.Settings.PasswordFile;
             SettingsForm f = new SettingsForm();
             f.ShowDialog();
+            f.Dispose();
             this.BackColor = Global.Settings.FormBackColor;
             if (oldPasswordFile != Global.Settings.PasswordFile)
             {
