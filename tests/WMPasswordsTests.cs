@@ -117,6 +117,29 @@ public class WMPasswordsTests
     }
 
     [Fact]
+    public void CheckForUpdateAsksTheUpdateSiteOverTls()
+    {
+        System.Net.Sockets.TcpListener proxy = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        proxy.Start();
+        System.Net.IWebProxy previous = System.Net.WebRequest.DefaultWebProxy;
+        System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy("http://" + proxy.LocalEndpoint, true);
+        string requestLine = null;
+        System.Threading.Thread answer = new System.Threading.Thread(delegate ()
+        {
+            using (System.Net.Sockets.TcpClient client = proxy.AcceptTcpClient())
+            {
+                requestLine = new StreamReader(client.GetStream()).ReadLine();
+            }
+        });
+        answer.Start();
+        Click(new Open(), "menuItemCheckForUpdate_Click");
+        answer.Join();
+        proxy.Stop();
+        System.Net.WebRequest.DefaultWebProxy = previous;
+        Assert.StartsWith("CONNECT updates.example:443 ", requestLine);
+    }
+
+    [Fact]
     public void SettingsFormSavesToSettingsXmlAndCancelLeavesThem()
     {
         SettingsForm form = new SettingsForm();

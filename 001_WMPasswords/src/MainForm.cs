@@ -724,7 +724,7 @@ namespace WM_Passwords
 
 		private void menuCheckForUpdate_Click( object sender, EventArgs e )
 		{
-			LanlaTor.VersionInfo.LatestVersion.CheckUpdate( @"http://updates.example/WM_Passwords/Download/", Utils.AssemblyVersion, @"http://updates.example/WM_Passwords", true );
+			LanlaTor.VersionInfo.LatestVersion.CheckUpdate( @"https://updates.example/WM_Passwords/Download/", Utils.AssemblyVersion, @"https://updates.example/WM_Passwords", true );
 		}
 
 		#region Panel Scrolling

@@ -174,8 +174,8 @@ namespace WM_Passwords
 
         private void menuItemCheckForUpdate_Click(object sender, EventArgs e)
         {
-            string url_version = "http://updates.example/WM_Passwords/Download/";
-            string url_program = "http://updates.example/WM_Passwords";
+            string url_version = "https://updates.example/WM_Passwords/Download/";
+            string url_program = "https://updates.example/WM_Passwords";
             VersionInfo.LatestVersion.CheckUpdate(url_version, Utils.AssemblyVersion, url_program, true);
         }
 
