@@ -25,7 +25,7 @@ namespace WM_Passwords
 		private System.Windows.Forms.MenuItem menuItemDelete;
 		private System.Windows.Forms.MenuItem menuItemUpdate;
 		private System.Windows.Forms.MenuItem menuItemChangePassword;
-		private System.Windows.Forms.MenuItem menuItem1;
+		private System.Windows.Forms.MenuItem menuItemEdit;
 		private System.Windows.Forms.MenuItem menuItemAbout;
 		private System.Windows.Forms.TextBox txtNote;
 		private System.Windows.Forms.Label lblNote;
@@ -61,7 +61,7 @@ namespace WM_Passwords
 			this.menuItemChangePassword = new System.Windows.Forms.MenuItem();
 			this.menuItemSettings = new System.Windows.Forms.MenuItem();
 			this.menuItemExit = new System.Windows.Forms.MenuItem();
-			this.menuItem1 = new System.Windows.Forms.MenuItem();
+			this.menuItemEdit = new System.Windows.Forms.MenuItem();
 			this.menuItemNewPassword = new System.Windows.Forms.MenuItem();
 			this.menuItemNewFolder = new System.Windows.Forms.MenuItem();
 			this.menuItemUpdate = new System.Windows.Forms.MenuItem();
@@ -80,7 +80,7 @@ namespace WM_Passwords
 			this.SuspendLayout();
 
 			this.mainMenu1.MenuItems.Add( this.menuItemMain );
-			this.mainMenu1.MenuItems.Add( this.menuItem1 );
+			this.mainMenu1.MenuItems.Add( this.menuItemEdit );
 
 			this.menuItemMain.MenuItems.Add( this.menuItemAbout );
 			this.menuItemMain.MenuItems.Add( this.menuCheckForUpdate );
@@ -104,11 +104,11 @@ namespace WM_Passwords
 			this.menuItemExit.Text = "Exit";
 			this.menuItemExit.Click += new System.EventHandler( this.menuItemExit_Click );
 
-			this.menuItem1.MenuItems.Add( this.menuItemNewPassword );
-			this.menuItem1.MenuItems.Add( this.menuItemNewFolder );
-			this.menuItem1.MenuItems.Add( this.menuItemUpdate );
-			this.menuItem1.MenuItems.Add( this.menuItemDelete );
-			this.menuItem1.Text = "Edit";
+			this.menuItemEdit.MenuItems.Add( this.menuItemNewPassword );
+			this.menuItemEdit.MenuItems.Add( this.menuItemNewFolder );
+			this.menuItemEdit.MenuItems.Add( this.menuItemUpdate );
+			this.menuItemEdit.MenuItems.Add( this.menuItemDelete );
+			this.menuItemEdit.Text = "Edit";
 
 			this.menuItemNewPassword.Text = "New password";
 			this.menuItemNewPassword.Click += new System.EventHandler( this.menuItemNewPassword_Click );
@@ -733,17 +733,17 @@ namespace WM_Passwords
 		/// <summary>
 		/// Point.Empty means no drag is under way, so a press exactly at (0,0) does not start one.
 		/// </summary>
-		private Point mdp = Point.Empty;
+		private Point mouseDownPoint = Point.Empty;
 		private void panel_MouseDown( object sender, MouseEventArgs e )
 		{
-			mdp = new Point( e.X, e.Y );
+			mouseDownPoint = new Point( e.X, e.Y );
 		}
 
 		private void panel_MouseMove( object sender, MouseEventArgs e )
 		{
-			if ( mdp != Point.Empty )
+			if ( mouseDownPoint != Point.Empty )
 			{
-				Point d = new Point( e.X - mdp.X, e.Y - mdp.Y );
+				Point d = new Point( e.X - mouseDownPoint.X, e.Y - mouseDownPoint.Y );
 				Point l = panel.Location;
 				int x = l.X + d.X;
 				int y = l.Y + d.Y;
@@ -775,7 +775,7 @@ namespace WM_Passwords
 
 		private void panel_MouseUp( object sender, MouseEventArgs e )
 		{
-			mdp = Point.Empty;
+			mouseDownPoint = Point.Empty;
 		}
 		#endregion
 
