@@ -182,35 +182,35 @@ namespace LanlaTor.VersionInfo
       try
       {
         // The result is path + "LatestVersion.xml".
-        LatestVersion LatestVersion = LatestVersion.Deserialize(path + LatestVersion.xmlFilename);
+        LatestVersion latestVersion = LatestVersion.Deserialize(path + LatestVersion.xmlFilename);
 
-        if (LatestVersion == null)
+        if (latestVersion == null)
         {
           return;
         }
-        string latest = LatestVersion.version;
+        string latest = latestVersion.version;
 
         // Both versions are cut to the shorter part count: "1.2.3" against "1.2" compares as "1.2"
         // against "1.2", equal, so no update is offered. currentVersion is cut too, so the message
         // below shows the shortened form.
         FixVersionLengths(ref latest, ref currentVersion);
 
-        if (LatestVersion != null)
+        if (latestVersion != null)
         {
           if (CompareVersions(latest, currentVersion) > 0)
           {
             Thread.Sleep(500); // little pause...
             string addText;
 
-            if (LatestVersion.Message != string.Empty)
+            if (latestVersion.Message != string.Empty)
             {
               // This shows the full Version from the file, while the "no update" message shows the
               // shortened one.
-              addText = string.Format("New version available: {0}\n\nInfo:\n{1}\n\nOpen download web page?", LatestVersion.Version, LatestVersion.Message);
+              addText = string.Format("New version available: {0}\n\nInfo:\n{1}\n\nOpen download web page?", latestVersion.Version, latestVersion.Message);
             }
             else
             {
-              addText = string.Format("New version available: {0}\n\nOpen download web page?", LatestVersion.Version);
+              addText = string.Format("New version available: {0}\n\nOpen download web page?", latestVersion.Version);
             }
             if (DialogResult.Yes == MessageBox.Show(addText, "New version available", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1))
             {
