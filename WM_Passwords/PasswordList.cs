@@ -14,19 +14,19 @@ namespace WM_Passwords
         private string password = String.Empty;
         private static byte[] Salt =
         { 
-				(byte) 0x00, 
-				(byte) 0x00, 
-				(byte) 0x00, 
-				(byte) 0x00, 
-				(byte) 0x00, 
-				(byte) 0x00,
-				(byte) 0x00, 
-				(byte) 0x00, 
-				(byte) 0x00, 
-				(byte) 0x00, 
-				(byte) 0x00,
-                (byte) 0x00,
-                (byte) 0x00
+				0x00, 
+				0x00, 
+				0x00, 
+				0x00, 
+				0x00, 
+				0x00,
+				0x00, 
+				0x00, 
+				0x00, 
+				0x00, 
+				0x00,
+                0x00,
+                0x00
 			};
 
         public string Password { set { password = value; } }
