@@ -42,10 +42,8 @@ namespace LanlaTor.Utilities
       if (cacheItem == null)
       {
         cacheItem = new CacheItem();
-        {
-          cacheItem.Url = url;
-          cacheItem.CachePath = Utils.CombinePaths(tempPath, CFC.GetRandomFileName());
-        };
+        cacheItem.Url = url;
+        cacheItem.CachePath = Utils.CombinePaths(tempPath, CFC.GetRandomFileName());
         // The download runs before Add, so if it throws, no entry is added for the URL.
         Download(url, cacheItem.CachePath);
         cacheItem.Downloaded = DateTime.Now;
@@ -69,10 +67,8 @@ namespace LanlaTor.Utilities
     {
       // Always downloads again and replaces any cached entry for the URL.
       CacheItem cacheItem = new CacheItem();
-      {
-        cacheItem.Url = url;
-        cacheItem.CachePath = Utils.CombinePaths(tempPath,CFC.GetRandomFileName());
-      };
+      cacheItem.Url = url;
+      cacheItem.CachePath = Utils.CombinePaths(tempPath,CFC.GetRandomFileName());
       Download(url, cacheItem.CachePath);
       cacheItem.Downloaded = DateTime.Now;
       cacheItem.ValidUntil = validUntil;
