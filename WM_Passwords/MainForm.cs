@@ -244,8 +244,7 @@ namespace WM_Passwords
 				{
 					try
 					{
-						CreatePassword pwd;
-						pwd = new CreatePassword();
+						CreatePassword pwd = new CreatePassword();
 						pwd.ShowDialog();
 
 						if ( pwd.Quit )
