@@ -19,7 +19,7 @@ namespace WM_Passwords
         private TextBox textBoxPassword;
         private Button buttonOpen;
         private Label labelMessage;
-        private MenuItem menuItemOpen;
+        private MenuItem menuItemMain;
         private MenuItem menuItemExit;
         private MenuItem menuItemAbout;
         private MenuItem menuItemSettings;
@@ -39,7 +39,7 @@ namespace WM_Passwords
             this.textBoxPassword = new System.Windows.Forms.TextBox();
             this.buttonOpen = new System.Windows.Forms.Button();
             this.labelMessage = new System.Windows.Forms.Label();
-            this.menuItemOpen = new System.Windows.Forms.MenuItem();
+            this.menuItemMain = new System.Windows.Forms.MenuItem();
             this.menuItemExit = new System.Windows.Forms.MenuItem();
             this.menuItemAbout = new System.Windows.Forms.MenuItem();
             this.menuItemSettings = new System.Windows.Forms.MenuItem();
@@ -48,7 +48,7 @@ namespace WM_Passwords
             // 
             // mainMenu1
             // 
-            this.mainMenu1.MenuItems.Add(this.menuItemOpen);
+            this.mainMenu1.MenuItems.Add(this.menuItemMain);
             this.mainMenu1.MenuItems.Add(this.menuItemExit);
             // 
             // labelPassword
@@ -82,12 +82,12 @@ namespace WM_Passwords
             this.labelMessage.Size = new System.Drawing.Size(204, 45);
             this.labelMessage.Text = "_message_";
             // 
-            // menuItemOpen
+            // menuItemMain
             // 
-            this.menuItemOpen.MenuItems.Add(this.menuItemAbout);
-            this.menuItemOpen.MenuItems.Add(this.menuItemSettings);
-            this.menuItemOpen.MenuItems.Add(this.menuItemCheckForUpdate);
-            this.menuItemOpen.Text = "Menu";
+            this.menuItemMain.MenuItems.Add(this.menuItemAbout);
+            this.menuItemMain.MenuItems.Add(this.menuItemSettings);
+            this.menuItemMain.MenuItems.Add(this.menuItemCheckForUpdate);
+            this.menuItemMain.Text = "Menu";
             // 
             // menuItemExit
             // 
